@@ -1,0 +1,30 @@
+using System.Html;
+using Nsb;
+using Nsb.Classes;
+using jQueryApi;
+
+namespace ElneLix
+{
+    public class Social : Dollop
+    {
+        static Social()
+        {
+            Scrobble(".plf-social", el => new Social().WpSetFrom(el));
+        }
+
+        public override Dollop Display()
+        {
+            string con = "";
+            if (!(bool)Opts.noline)
+                con+="<hr>";
+            if (!(bool)Opts.nolike)
+                con += "<div class='fb-like' data-href='" + Window.Location.Href + "' data-send='true' data-width='470' data-show-faces='true' data-font='tahoma'></div>";
+            if (!(bool)Opts.nocomments)
+                con += "<div class='fb-comments' data-href='" + Window.Location.Href + "' data-num-posts='2' data-width='470'></div>";
+            Opts.content = con;
+            base.Display();
+            FbApi.IncludeFacebookApi();
+            return this;
+        }
+    }
+}
