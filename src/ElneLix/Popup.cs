@@ -70,9 +70,9 @@ background: linear-gradient(to bottom,rgba(255,255,255,1) 0%,rgba(159,210,242,1)
             OuterElement.AddClass("PlayFlowPopup").Data(DollopKey, this);
             if ((string)Opts.align != null)
             {
-                string[] info = ((string)Opts.align).Split(":");
+                string[] info = ((string)Opts.align + ":::").Split(":");
                 string pos = info[0].Trim().ToLowerCase();
-                string item = (info[1] ?? (string)(Opts.item)).Trim();
+                string item = (info[1] == "" ? (string)(Opts.item) ?? "" : info[1]).Trim();
                 string shw = (info[2] ?? "").Trim();
                 switch (pos)
                 {

@@ -58,20 +58,14 @@ div.PopupCloser:hover {
             Css.AddStyle(ClassCss);
         }
 
-        [AlternateSignature]
-        public static extern void Scrobble(string selector, DollopNwDelegate nw);
-        [AlternateSignature]
-        public static extern jQueryObject KeyElement(jQueryObject el);
-        [AlternateSignature]
-        public static extern Dollop GetDollop(string select);
-        [AlternateSignature]
-        public static extern WpOptions GetOpts(string select);
+        public static void Scrobble(string selector, DollopNwDelegate nw) { Scrobble(selector, nw, null); }
+        public static jQueryObject KeyElement(jQueryObject el) { return KeyElement(el, null); }
+        public static Dollop GetDollop(string select) { return GetDollop(jQuery.Select(select)); }
+        public static WpOptions GetOpts(string select) { return GetOpts(jQuery.Select(select)); }
 
 
-        [AlternateSignature]
-        public virtual extern void Close();
-        [AlternateSignature]
-        public virtual extern void Xbutton();
+        public virtual void Close() { Close(null); }
+        public virtual void Xbutton() { Xbutton(null); }
 
 
         protected virtual void DoScript()
@@ -79,7 +73,7 @@ div.PopupCloser:hover {
             if (SiteClosed) return;
             _script = new Await();
             var btn = Opts.script.Split(":")[0].Trim().ToLowerCase();
-            var arg = (Opts.script.Split(":")[1] ?? "").Trim();
+            var arg = ((Opts.script + ":").Split(":")[1] ?? "").Trim();
             switch (btn)
             {
                 case "now":
@@ -253,7 +247,7 @@ div.PopupCloser:hover {
         {
             if (action != null && !SiteClosed)
             {
-                Action<Dollop> fn = (Action<Dollop>)Actions[action.ToLowerCase()];
+                Action<Dollop> fn = (Action<Dollop>)Actions.GetValueOrDefault(action.ToLowerCase());
                 if (fn != null)
                     Window.SetTimeout(delegate { fn(this); }, 1);
                 else Inform.Error("Action [{0}] is not registered", action);
@@ -265,7 +259,7 @@ div.PopupCloser:hover {
         {
             if (action != null && !SiteClosed)
             {
-                jQueryEventHandler fn = (jQueryEventHandler)Actions[action.ToLowerCase()];
+                jQueryEventHandler fn = (jQueryEventHandler)Actions.GetValueOrDefault(action.ToLowerCase());
                 if (fn != null) fn(e);
                 else Inform.Error("Click event [{0}] is not registered", action);
             }
@@ -274,11 +268,11 @@ div.PopupCloser:hover {
         public static void Scrobble(string selector, DollopNwDelegate nw, jQueryObject scope)
         {
             if (SiteClosed) return;
-            if (Scrobblers[selector] == null)
+            if (!Scrobblers.ContainsKey(selector))
             {
                 Scrobblers[selector] = nw;
             }
-            if (Arguments.Length < 3) scope = jQuery.FromElement(Document.Body);
+            if (scope == null) scope = jQuery.FromElement(Document.Body);
             ForEach(selector, delegate (int i, Element domEl)
             {
                 Window.SetTimeout(delegate
@@ -422,7 +416,7 @@ div.PopupCloser:hover {
 
         public void CloseSingletons()
         {
-            if (_singletons[Uid] != null)
+            if (_singletons.ContainsKey(Uid))
             {
                 foreach (var entry in _singletons)
                 {
@@ -456,7 +450,7 @@ div.PopupCloser:hover {
             }
             else
             {
-                Close(e);
+                Close();
             }
         }
 

@@ -12,7 +12,7 @@ namespace ElneLix
         {
             BelriniaGamesUrl = Dirt.FrontUrl + "wp-content/plugins/belrinia-games/";
             ElneLixUrl = Dirt.FrontUrl + "wp-content/plugins/elnelix/";
-            NewStuff = (bool)Storage.GetLocal("NewStuff");
+            NewStuff = (bool)(Storage.GetLocal("NewStuff") ?? false);
             Dirt.PluginUrl = ElneLixUrl;
         }
 
@@ -26,7 +26,7 @@ namespace ElneLix
 
         public static void ClosedSign()
         {
-            if ((bool)Storage.GetLocal("NotClosed")) return;
+            if ((bool)(Storage.GetLocal("NotClosed") ?? false)) return;
             SiteClosed = true;
             var el = jQuery.FromHtml("<div style='position:absolute;color:yellow;text-align:center;font-size:24pt;z-index:99999'/>")
                 .Html("Closed for maintenance,<br>try again soon.");

@@ -88,9 +88,9 @@ div.BelriniaShareCounter label {
 		private int _displayCounterTmr;
 
 		public Counter(Dictionary config) {
-			_config = (CounterConfig) config;
+			_config = (CounterConfig) jQuery.Extend(new CounterConfig(), config);
 
-			Css.AddStyleOnce(typeof (Popup).Name, ClassCss);
+			Css.AddStyleOnce(typeof (Counter).Name, ClassCss);
 
 			switch (_config.type) {
 				case "shares":
@@ -122,7 +122,7 @@ div.BelriniaShareCounter label {
 				Url = Uri.Join(Grass.BelriniaGamesUrl, CounterPhp),
 				Type = "GET",
 				Success = delegate(object data, string status, jQueryXmlHttpRequest xr) {
-					var newCounters = (BelriniaCounters) data;
+					var newCounters = (BelriniaCounters) jQuery.Extend(new BelriniaCounters(), data);
 					jQuery.Select("."+ShareClass+" div.BelriniaCounterText").Html(newCounters.shares.ToString().AddCommas());
 
 					if (_lastCounters.lines != newCounters.lines) {

@@ -11,9 +11,8 @@ namespace ElneLix {
     public static class Wp {
         public const string WpOptionsKey = "DollopOptions";
 
-        [AlternateSignature]
-        public extern static void
-            PutPageAw(Await awp, string page, string content);
+        public static void
+            PutPageAw(Await awp, string page, string content) { PutPageAw(awp, page, content, null); }
 
         public static void
             PutPageAw(Await awp, string page, string content, Action completeFn) {
@@ -46,13 +45,13 @@ namespace ElneLix {
 
                 var hash = (Dictionary <string, object >)Json.Parse(json);
                 foreach (var kv in hash) {
-                    if ((string)kv.Value == "true") hash[kv.Key] = true;
-                    if ((string)kv.Value == "false") hash[kv.Key] = false;
-                    if ((string)kv.Value == "null") hash[kv.Key] = null;
+                    if (kv.Value as string == "true") hash[kv.Key] = true;
+                    if (kv.Value as string == "false") hash[kv.Key] = false;
+                    if (kv.Value as string == "null") hash[kv.Key] = null;
                 }
 
                 opt = new WpOptions();
-                var oa = (Dictionary <string, object >)(object)opt;
+                var oa = opt.Raw;
 
                 foreach (var kv in hash)
                     oa[kv.Key] = kv.Value; ;
@@ -145,6 +144,7 @@ namespace ElneLix {
         public string type;
         public int wait;
         public int width;
+        public readonly Dictionary Raw = new Dictionary();
 
         public WpOptions FillWith(Action<WpOptions> fn) {
             fn(this);
@@ -152,7 +152,8 @@ namespace ElneLix {
         }
 
         public void Normalize() {
-            var o = (Dictionary)(object)this;
+            var o = Raw;
+            jQuery.Extend(this, o);
             if (o["class"] != null) className = (string)o["class"];
 
             if (o["count"] != null) count = Number.ParseInt(count);
@@ -176,7 +177,7 @@ namespace ElneLix {
         }
     }
 
-    public abstract class PhpComm {
+    public class PhpComm {
         public string data;
         public string description;
         public jQueryObject div;
@@ -195,13 +196,12 @@ namespace ElneLix {
         public bool update;
 
         public static PhpComm NewPhpComm {
-            get { return (PhpComm)(object)new Dictionary(); }
+            get { return new PhpComm(); }
         }
     }
 
     public class Gaw : Await {
-        [AlternateSignature]
-        public extern Await AddAw(Action<Await, PhpComm> fn, PhpComm arg1);
+        public Await AddAw(Action<Await, PhpComm> fn, PhpComm arg1) { return AddAw((aw, a1, a2, a3) => fn(aw, arg1), arg1, null, null); }
 
         public override Await AddAw(Action<Await, object, object, object> fn, object arg1, object arg2, object arg3) {
             base.AddAw(fn, arg1, arg2, arg3);

@@ -11,7 +11,7 @@ namespace ElneLix {
 
     public static class WpUtil {
         public static jQueryPosition GetPosition(jQueryObject el) {
-            var pos = (Pos)(object)el.GetOffset();
+            var pos = el.GetOffset();
             jQueryPosition rel = el.OffsetParent().GetOffset();
             pos.Top = pos.Top - rel.Top;
             pos.Left = pos.Left - rel.Left;
@@ -26,11 +26,9 @@ namespace ElneLix {
             });
         }
 
-        [AlternateSignature]
-        public extern static void ForElement(string selector, Action <jQueryObject > fn);
+        public static void ForElement(string selector, Action <jQueryObject > fn) { ForElement(selector, fn, 1000); }
 
         public static void ForElement(string selector, Action<jQueryObject> fn, int countdown) {
-            if (Arguments.Length < 3) countdown = 1000;
             if (countdown <= 0) return;
 
             var el = jQuery.Select(selector);
@@ -40,14 +38,12 @@ namespace ElneLix {
                 fn(el);
         }
 
-        [AlternateSignature]
-        public extern static void ForObject(object o, string has, Action fn);
+        public static void ForObject(object o, string has, Action fn) { ForObject(o, has, fn, 1000); }
 
         public static void ForObject(object o, string has, Action fn, int countdown) {
-            if (Arguments.Length < 4) countdown = 1000;
             if (countdown <= 0) return;
 
-            if (!(bool)Script.Literal("{0}[{1}]", o, has))
+            if (Script.Literal("{0}[{1}]", o, has) == null)
                 Window.SetTimeout(() => ForObject(o, has, fn, --countdown), 11);
             else
                 fn.Invoke();

@@ -1,0 +1,7 @@
+namespace ThemeChain
+{
+    public class ThemeBase
+    {
+        public static string AppUri;
+    }
+}
