@@ -106,7 +106,8 @@ namespace System.Html
         {
             Window.Reset();
             Window.Location.Href = url;
-            Page = BrowsingContext.New(AngleSharp.Configuration.Default.WithCss())
+            var window = new AngleSharp.Css.DefaultRenderDevice { ViewPortWidth = 1024, ViewPortHeight = 768 };
+            Page = BrowsingContext.New(AngleSharp.Configuration.Default.WithCss().WithRenderDevice(window))
                 .OpenAsync(r => r.Content(html).Address(url)).GetAwaiter().GetResult();
         }
 

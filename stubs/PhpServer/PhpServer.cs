@@ -75,6 +75,7 @@ public static class PhpServer
         context.Response.StatusCode = answer == null ? 404 : 200;
         context.Response.ContentType = "application/json";
         var body = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(answer));
+        context.Response.ContentLength64 = body.Length;
         context.Response.OutputStream.Write(body, 0, body.Length);
         context.Response.Close();
     }
