@@ -73,16 +73,18 @@ namespace ElneLix.Tests
                 + PlfElement("plf-banner", "enter", "{\"script\":\"mouseenter\",\"item\":\"this\"}")
                 + PlfElement("plf-banner", "over", "{\"script\":\"mouseover\",\"item\":\"#go\"}")
                 + PlfElement("plf-banner", "lines", "{\"script\":\"lines\",\"item\":\"#t\",\"count\":\"2\"}")
-                + PlfElement("plf-banner", "button", "{\"script\":\"button\",\"item\":\"#go\"}"));
+                + PlfElement("plf-banner", "button", "{\"script\":\"button\",\"item\":\"#go\"}")
+                + PlfElement("plf-banner", "leave", "{\"script\":\"mouseleave\",\"item\":\"#go\"}"));
+            Dollop.GetDollop("#leave").Display();
             El("#enter").Trigger("mouseenter");
             El("#go").Trigger("mouseenter");
             El("#t").Trigger("keyup");
-            Assert.True(Visible("#enter") && Visible("#over") && Visible("#lines"));
+            Assert.True(Visible("#enter") && Visible("#over") && Visible("#lines") && Visible("#leave"));
             Assert.False(Visible("#button"));
             El("#go").Trigger("click").Trigger("mouseleave");
             Browser.Advance(300);
             Assert.True(Visible("#button"));
-            Assert.False(Visible("#over"));
+            Assert.False(Visible("#over") || Visible("#leave"));
         }
 
         [Fact]

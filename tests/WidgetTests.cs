@@ -118,6 +118,8 @@ namespace ElneLix.Tests
             Browser.Advance(1000);
             Assert.True(Visible("#q"));
             Assert.Equal(0, El("#q > span.old").Length);
+            Page(PlfElement("plf-quote", "r", "{\"content\":\"Rock--and--roll--Anon\"}"));
+            Assert.StartsWith("Rock--and--roll<br><div style=\"clear:both;float:right;\">-- Anon</div>", El("#r > span").GetHtml());
         }
 
         [Fact]

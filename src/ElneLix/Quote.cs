@@ -44,7 +44,7 @@ namespace ElneLix
                     string[] np = new string[2];
                     np[0] = "";
                     for (int i = 0; i < parts.Length - 1; i++)
-                        np[0] = np[0] + parts[i] + "--";
+                        np[0] = np[0] + (i > 0 ? "--" : "") + parts[i];
                     np[1] = parts[parts.Length - 1];
                     parts = np;
                 }

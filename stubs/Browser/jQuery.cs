@@ -109,10 +109,9 @@ namespace jQueryApi
             var fields = Script.Props(o.Data).Select(kv => new KeyValuePair<string, string>(kv.Key,
                 kv.Value is bool b ? (b ? "true" : "false") : kv.Value?.ToString() ?? ""));
             var url = new System.Uri(new System.Uri(Window.Location.Href), o.Url).ToString();
-            var post = o.Type == "POST";
-            var request = new HttpRequestMessage(post ? HttpMethod.Post : HttpMethod.Get,
-                post ? url : url + "?" + new FormUrlEncodedContent(fields).ReadAsStringAsync().Result);
-            if (post) request.Content = new FormUrlEncodedContent(fields);
+            var form = new FormUrlEncodedContent(fields);
+            var request = o.Type == "POST" ? new HttpRequestMessage(HttpMethod.Post, url) { Content = form }
+                : new HttpRequestMessage(HttpMethod.Get, url + "?" + form.ReadAsStringAsync().Result);
             object data = null;
             Exception error = null;
             try
