@@ -241,7 +241,7 @@ namespace jQueryApi
 
         public jQueryObject OffsetParent()
         {
-            return Map(el => new[] { el.Ancestors<IElement>().FirstOrDefault(a => Css(a, "position") != "" && Css(a, "position") != "static") ?? el.Owner.DocumentElement });
+            return Map(el => new[] { el.Ancestors<IElement>().FirstOrDefault(a => !new[] { "", "static" }.Contains(Css(a, "position"))) ?? el.Owner.DocumentElement });
         }
 
         public bool Is(string selector)
