@@ -53,9 +53,11 @@ namespace ElneLix.Tests
             Page(PlfElement("plf-banner", "delay", "{\"script\":\"delay\",\"time\":\"1s\"}")
                 + PlfElement("plf-banner", "showfor", "{\"script\":\"showfor:500\"}")
                 + "<textarea id='t'>one</textarea>"
-                + PlfElement("plf-banner", "idle", "{\"script\":\"idle\",\"item\":\"#t\",\"time\":\"300\"}"));
-            Dollop.GetDollop("#showfor").Display();
+                + PlfElement("plf-banner", "idle", "{\"script\":\"idle\",\"item\":\"#t\",\"time\":\"300\",\"max\":\"1\"}"));
+            int shown = 0;
+            Dollop.GetDollop("#idle").OnDisplay.Add(() => shown++);
             Browser.Advance(250);
+            Assert.True(Visible("#showfor"));
             El("#t").Trigger("keyup");
             Browser.Advance(250);
             Assert.False(Visible("#delay"));
@@ -64,6 +66,8 @@ namespace ElneLix.Tests
             Assert.True(Visible("#delay"));
             Assert.True(Visible("#idle"));
             Assert.False(Visible("#showfor"));
+            Browser.Advance(500);
+            Assert.Equal(1, shown);
         }
 
         [Fact]

@@ -130,6 +130,9 @@ namespace ElneLix.Tests
             Assert.Equal(1, El("#n").Find("hr, .fb-like, .fb-comments").Length);
             Assert.Equal(1, El("#n .fb-like").Length);
             Assert.Equal(1, El("#facebook-jssdk").Length);
+            Window.Location.Href = Url + "blog/a-page/?q=it's";
+            Dollop.GetDollop("#n").Display();
+            Assert.Equal(Window.Location.Href, El("#n .fb-like").GetAttribute("data-href"));
         }
 
         [Fact]

@@ -15,12 +15,13 @@ namespace ElneLix
         public override Dollop Display()
         {
             string con = "";
+            string href = Window.Location.Href.Replace("&", "&amp;").Replace("'", "&#39;");
             if (!(bool)Opts.noline)
                 con+="<hr>";
             if (!(bool)Opts.nolike)
-                con += "<div class='fb-like' data-href='" + Window.Location.Href + "' data-send='true' data-width='470' data-show-faces='true' data-font='tahoma'></div>";
+                con += "<div class='fb-like' data-href='" + href + "' data-send='true' data-width='470' data-show-faces='true' data-font='tahoma'></div>";
             if (!(bool)Opts.nocomments)
-                con += "<div class='fb-comments' data-href='" + Window.Location.Href + "' data-num-posts='2' data-width='470'></div>";
+                con += "<div class='fb-comments' data-href='" + href + "' data-num-posts='2' data-width='470'></div>";
             Opts.content = con;
             base.Display();
             FbApi.IncludeFacebookApi();

@@ -88,6 +88,7 @@ div.PopupCloser:hover {
                             Close();
                         }, int.Parse(arg));
                     });
+                    Display();
                     break;
                 case "mouseenter":
                     jQueryObject el0 = Item();
@@ -131,13 +132,17 @@ div.PopupCloser:hover {
                         endTime = new Date().GetTime() + Opts.time;
                     });
                     idleTimer = Window.SetInterval(delegate {
-                        if (new Date().GetTime() >= endTime) Display();
-                        if (Opts.max > 0)
+                        if (new Date().GetTime() >= endTime)
                         {
-                            if (idleCount++ >= Opts.max)
+                            Display();
+                            endTime = int.MaxValue;
+                            if (Opts.max > 0)
                             {
-                                Window.ClearInterval(idleTimer);
-                                el3.Unbind("keyup.idle");
+                                if (idleCount++ >= Opts.max)
+                                {
+                                    Window.ClearInterval(idleTimer);
+                                    el3.Unbind("keyup.idle");
+                                }
                             }
                         }
                     }, 100);
