@@ -126,12 +126,12 @@ div.BelriniaShareCounter label {
 					jQuery.Select("."+ShareClass+" div.BelriniaCounterText").Html(newCounters.shares.ToString().AddCommas());
 
 					if (_lastCounters.lines != newCounters.lines) {
-						var lines1 = (int)_lastCounters.lines;
-						var lines2 = (int)newCounters.lines;
+						var lines1 = _lastCounters.lines;
+						var lines2 = newCounters.lines;
 						if (lines1 == 0) {
 							lines1 = lines2 - 1;
 						}
-						lines1 = (int) Math.Max(lines1, lines2 - 100);
+						lines1 = Math.Max(lines1, lines2 - 100);
 
 						var lines = jQuery.Select("." + LinesClass + " div.BelriniaCounterText");
 						lines.Prev()

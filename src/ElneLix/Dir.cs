@@ -21,17 +21,15 @@ namespace ElneLix
             {
                 var dirmap = (DirMap)aw.Result;
                 var entries = new Dictionary<string, DirEntry>();
-                foreach (var dir in dirmap.dirs)
+                foreach (var s in dirmap.dirs)
                 {
-                    var s = dir;
                     entries[s] = new DirEntry();
                     entries[s].isDir = true;
                     entries[s].path = s;
                 }
                 int x = 0;
-                foreach(var fil in dirmap.files)
+                foreach(var s in dirmap.files)
                 {
-                    var s = fil;
                     entries[s] = new DirEntry();
                     entries[s].isDir = false;
                     entries[s].path = Uri.Join(dirmap.dirpath, s);

@@ -109,7 +109,7 @@ div.PopupCloser:hover {
                 case "lines":
                     int triggerCnt = 0;
                     var el2 = Item();
-                    el2.Bind("keyup.lines", (jQueryEventHandler)delegate {
+                    el2.Bind("keyup.lines", delegate {
                         if (Type.HasField(Opts, "count") && LineCount(el2) == Opts.count)
                         {
                             Display();
@@ -128,7 +128,7 @@ div.PopupCloser:hover {
                     var el3 = Item();
                     var idleTimer = 0;
                     int idleCount = 0;
-                    el3.Bind("keyup.idle", (jQueryEventHandler)delegate {
+                    el3.Bind("keyup.idle", delegate {
                         endTime = new Date().GetTime() + Opts.time;
                     });
                     idleTimer = Window.SetInterval(delegate {
@@ -367,8 +367,7 @@ div.PopupCloser:hover {
 
         public static WpOptions KeyOpts(jQueryObject keyEl)
         {
-            var fbDollop = GetDollop(keyEl);
-            return fbDollop.Opts;
+            return GetDollop(keyEl).Opts;
         }
 
         public virtual Dollop Dispatch()

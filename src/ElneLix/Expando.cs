@@ -19,7 +19,7 @@ namespace ElneLix
         public override Dollop Display()
         {
             base.Display();
-            if (!(bool)Opts.noclose)
+            if (!Opts.noclose)
                 this.Element.Prepend(Closer(this.Element));
             return this;
         }

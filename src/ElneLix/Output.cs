@@ -10,7 +10,7 @@ namespace ElneLix {
 		}
 
 		public override Dollop Display() {
-			var html = (string) null;
+			string html = null;
 			switch (Opts.type) {
 				case "local":
 					html = (string) LocalStore.Get(Opts.item);

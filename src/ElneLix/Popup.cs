@@ -57,22 +57,22 @@ background: linear-gradient(to bottom,rgba(255,255,255,1) 0%,rgba(159,210,242,1)
         public override Dollop Display()
         {
             base.Display();
-            if (!(bool)Opts.noclose)
+            if (!Opts.noclose)
                 this.Element.Prepend(Closer(this.Element));
             this.Element.AddClass("AboveGlass");
             var apos = this.Element.GetOffset();
-            if ((bool)Opts.cover)
+            if (Opts.cover)
             {
                 Cluster.Hider(true);
             }
             OuterElement.CSS(new { position="absolute" }).AppendTo(Document.Body);
             OuterElement.CSS(new {top=apos.Top, left=apos.Left});
             OuterElement.AddClass("PlayFlowPopup").Data(DollopKey, this);
-            if ((string)Opts.align != null)
+            if (Opts.align != null)
             {
-                string[] info = ((string)Opts.align + ":::").Split(":");
+                string[] info = (Opts.align + ":::").Split(":");
                 string pos = info[0].Trim().ToLowerCase();
-                string item = (info[1] == "" ? (string)(Opts.item) ?? "" : info[1]).Trim();
+                string item = (info[1] == "" ? Opts.item ?? "" : info[1]).Trim();
                 string shw = (info[2] ?? "").Trim();
                 switch (pos)
                 {
@@ -164,18 +164,18 @@ background: linear-gradient(to bottom,rgba(255,255,255,1) 0%,rgba(159,210,242,1)
         }
         public override Dollop Dispatch()
         {
-            if ((string)Opts.script != null)
+            if (Opts.script != null)
                 DoScript();
             return this;
         }
         public override void Close()
         {
             Cluster.Hider(false);
-            if ((string)Opts.next != null)
+            if (Opts.next != null)
             {
                 Window.SetTimeout(() => {
-                    var el = jQuery.Select((string)Opts.next);
-                    var dol = (Dollop)(object)el.GetDataValue(DollopKey);
+                    var el = jQuery.Select(Opts.next);
+                    var dol = (Dollop)el.GetDataValue(DollopKey);
                     dol.Display();
                 }, 210);
             }
@@ -186,7 +186,7 @@ background: linear-gradient(to bottom,rgba(255,255,255,1) 0%,rgba(159,210,242,1)
         public static void ClosePopup(jQueryEvent e)
         {
             jQueryObject el = Dollop.KeyElement(jQuery.FromElement(e.Target), "PlayFlowPopup");
-            Popup c = (Popup)(object)Dollop.GetDollop(el);
+            Popup c = (Popup)Dollop.GetDollop(el);
             c.Close();
         }
 

@@ -37,7 +37,7 @@ namespace ElneLix
         {
             if (Element.Length > 0 && idx >= 0 && idx < _quotes.Count)
             {
-                string quote = (string)_quotes[idx];
+                string quote = _quotes[idx];
                 string[] parts = quote.Split("--");
                 if (parts.Length > 2)
                 {

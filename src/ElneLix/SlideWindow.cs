@@ -182,7 +182,7 @@ div.SlideWindow a.SlideRight {
         private void ScrollTo(int pageX, Action fn)
         {
             var off = _wrapper.GetOffset();
-            int x = (int)Math.Max((pageX - off.Left) * (_barWidth - _wrapperWidth) / _wrapperWidth - InactiveMargin, 0);
+            int x = Math.Max((pageX - off.Left) * (_barWidth - _wrapperWidth) / _wrapperWidth - InactiveMargin, 0);
             if (fn != null)
                 _wrapper.Stop().Animate(new Dictionary("scrollLeft", x), new
                 {
@@ -223,7 +223,7 @@ div.SlideWindow a.SlideRight {
 
         public void SlideLeft(jQueryEvent e)
         {
-            int tgt = (int)Math.Max(_wrapper.GetScrollLeft() - SlotWidth, 0);
+            int tgt = Math.Max(_wrapper.GetScrollLeft() - SlotWidth, 0);
             _wrapper.Stop().Animate(new Dictionary("scrollLeft", tgt), new
             {
                 duration= 400

@@ -16,11 +16,11 @@ namespace ElneLix
         {
             string con = "";
             string href = Window.Location.Href.Replace("&", "&amp;").Replace("'", "&#39;");
-            if (!(bool)Opts.noline)
+            if (!Opts.noline)
                 con+="<hr>";
-            if (!(bool)Opts.nolike)
+            if (!Opts.nolike)
                 con += "<div class='fb-like' data-href='" + href + "' data-send='true' data-width='470' data-show-faces='true' data-font='tahoma'></div>";
-            if (!(bool)Opts.nocomments)
+            if (!Opts.nocomments)
                 con += "<div class='fb-comments' data-href='" + href + "' data-num-posts='2' data-width='470'></div>";
             Opts.content = con;
             base.Display();

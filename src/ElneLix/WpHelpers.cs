@@ -51,10 +51,9 @@ namespace ElneLix {
                 }
 
                 opt = new WpOptions();
-                var oa = opt.Raw;
 
                 foreach (var kv in hash)
-                    oa[kv.Key] = kv.Value; ;
+                    opt.Raw[kv.Key] = kv.Value;
 
                 opt.Normalize();
 

@@ -15,7 +15,7 @@ namespace ElneLix {
             jQueryPosition rel = el.OffsetParent().GetOffset();
             pos.Top = pos.Top - rel.Top;
             pos.Left = pos.Left - rel.Left;
-            return (jQueryPosition)(object)pos;
+            return pos;
         }
 
         public static void CopyPosition(jQueryObject el1, jQueryObject el2) {
