@@ -7,7 +7,7 @@ using static ElneLix.Tests.Host;
 
 namespace ElneLix.Tests
 {
-    // Jobs 1-5 and 19: options, triggers, display, actions, focus tracking and the maintenance sign.
+    // Options, triggers, display, actions, focus tracking and the maintenance sign.
     public class DollopTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using static ElneLix.Tests.Host;
 
 namespace ElneLix.Tests
 {
-    // Jobs 13, 16 and 18, against the server stand-in.
+    // Counter, WpPost.php and Dir.ListAw, against the server stand-in.
     public class ServerTests
     {
         private static void PostCounter(string type, int times)

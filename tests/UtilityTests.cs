@@ -5,7 +5,7 @@ using static ElneLix.Tests.Host;
 
 namespace ElneLix.Tests
 {
-    // Jobs 14, 17 and 20: SlideWindow with BelriniaSlides, WpUtil, and Gaw with PhpComm.
+    // SlideWindow with BelriniaSlides, WpUtil, and Gaw with PhpComm.
     public class UtilityTests
     {
         private static SlideWindow Slides(System.Action<SlideWindow> fn)

@@ -8,7 +8,7 @@ using static ElneLix.Tests.Host;
 
 namespace ElneLix.Tests
 {
-    // Jobs 6-12 and 15: Popup, Banner, Button, Balloon, Expando, Quote, Social, Output and Transcribe.
+    // Popup, Banner, Button, Balloon, Expando, Quote, Social, Output and Transcribe.
     public class WidgetTests
     {
         private const string Target = "<div id='t' style='position:absolute;top:100px;left:200px;width:100px;height:50px'></div>";

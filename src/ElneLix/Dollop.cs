@@ -72,9 +72,9 @@ div.PopupCloser:hover {
         {
             if (SiteClosed) return;
             _script = new Await();
-            var btn = Opts.script.Split(":")[0].Trim().ToLowerCase();
+            var trigger = Opts.script.Split(":")[0].Trim().ToLowerCase();
             var arg = ((Opts.script + ":").Split(":")[1] ?? "").Trim();
-            switch (btn)
+            switch (trigger)
             {
                 case "now":
                     Display();
@@ -413,9 +413,9 @@ div.PopupCloser:hover {
             return this;
         }
 
-        public void AddSingleton(Dollop fb)
+        public void AddSingleton(Dollop dollop)
         {
-            _singletons[Uid] = fb;
+            _singletons[Uid] = dollop;
         }
 
         public void CloseSingletons()
@@ -467,17 +467,17 @@ div.PopupCloser:hover {
             return 0;
         }
 
-        protected void ReFlow(jQueryObject fob1, jQueryObject fob2)
+        protected void ReFlow(jQueryObject oldEl, jQueryObject newEl)
         {
-            var dollopData = fob1.GetDataValue(DollopKey);
-            fob1.RemoveData(DollopKey);
-            if (dollopData != null) fob2.Data(DollopKey, dollopData);
-            var id = fob1.GetAttribute("id");
-            var className = fob1.GetAttribute("class");
-            if (!String.IsNullOrEmpty(id)) fob2.Attribute("id", id);
-            if (!String.IsNullOrEmpty(className)) fob2.AddClass(className);
-            fob1.RemoveAttr("id");
-            fob1.RemoveClass(className);
+            var dollopData = oldEl.GetDataValue(DollopKey);
+            oldEl.RemoveData(DollopKey);
+            if (dollopData != null) newEl.Data(DollopKey, dollopData);
+            var id = oldEl.GetAttribute("id");
+            var className = oldEl.GetAttribute("class");
+            if (!String.IsNullOrEmpty(id)) newEl.Attribute("id", id);
+            if (!String.IsNullOrEmpty(className)) newEl.AddClass(className);
+            oldEl.RemoveAttr("id");
+            oldEl.RemoveClass(className);
         }
 
         protected jQueryObject ReplaceElement(jQueryObject newEl)
